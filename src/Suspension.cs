@@ -1,0 +1,10 @@
+namespace MyFootballData
+{
+    public class Suspension
+    {
+        public Suspension()
+        {
+			
+		}
+	}
+}
