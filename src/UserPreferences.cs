@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Net;
 using System.Globalization;
 using System.Threading;
-using Android.Text.Format;
 
 namespace MyFootballData
 {
