@@ -221,17 +221,23 @@ namespace MyFootballData
 		}
 		
 		/// <summary>
-		/// These have no body, so OnInjuriesDownloaded and OnSuspensionsDownloaded are raised only
-		/// by the Parse methods below.
+		/// The replies are parsed by the Parse methods below, which raise OnInjuriesDownloaded and
+		/// OnSuspensionsDownloaded. A failed request raises nothing.
 		/// </summary>
 		public void GetInjuries (Match match)
 		{
-			
+			WebClient webClient = Configuration.GetWebClient(Configuration.methodGetInjuries, "id="+ match.MatchId +"&type=match");
+			webClient.DownloadStringCompleted += (sender, e) => {
+				if (e.Error == null) { ParseMatchInjuries(e.Result); }
+			};
 		}
 		
 		public void GetSuspensions (Match match)
 		{
-			
+			WebClient webClient = Configuration.GetWebClient(Configuration.methodGetSuspensions, "id="+ match.MatchId +"&type=match");
+			webClient.DownloadStringCompleted += (sender, e) => {
+				if (e.Error == null) { ParseMatchSuspensions(e.Result); }
+			};
 		}
 		
 		#endregion
@@ -269,13 +275,31 @@ namespace MyFootballData
 		#region ParseData
 		public void ParseMatchInjuries(string data)
 		{     
-			
+			this.Injuries = new List<Injury>();
+			try
+			{
+				this.Injuries = XElement.Parse(data).Descendants("injury").Select(l => new Injury {
+					PersonId = l.Attribute("people_id").Value, Name = l.Attribute("matchname").Value, TeamId = l.Attribute("team_id").Value }).ToList();
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("Error: " + ex.Message);
+			}
 			if (this.OnInjuriesDownloaded != null) { this.OnInjuriesDownloaded(this, new EventArgs()); }
 		}
 
 		public void ParseMatchSuspensions(string data)
 		{     
-			
+			this.Suspensions = new List<Suspension>();
+			try
+			{
+				this.Suspensions = XElement.Parse(data).Descendants("suspension").Select(l => new Suspension {
+					PersonId = l.Attribute("people_id").Value, Name = l.Attribute("matchname").Value, TeamId = l.Attribute("team_id").Value }).ToList();
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("Error: " + ex.Message);
+			}
 			if (this.OnSuspensionsDownloaded != null) { this.OnSuspensionsDownloaded(this, new EventArgs()); }
 		}
 		

@@ -140,7 +140,7 @@ namespace MyFootballData
 
         public static int GetIso8601WeekOfYear(System.DateTime time)
         {
-            return 1;
+            return ISOWeek.GetWeekOfYear(time);
         }
 
         /// <summary>
@@ -213,15 +213,13 @@ namespace MyFootballData
             }
         }
 
-        /// <summary>
-        /// With the new API this sends no request, so OnMatchesDownloaded never fires for the call.
-        /// </summary>
         public void GetMatchesForTeam(string teamid, string datefrom, string dateto)
         {
             HttpWebRequest wr = null;
             if (Configuration.useNewApi)
             {
-
+                wr = Configuration.GetWebRequest(Configuration.methodGetMatches, "id=" + teamid + "&type=team&startdate=" + datefrom + "&enddate=" + dateto);
+                wr.BeginGetResponse(new AsyncCallback(LoadMatchesBetween), wr);
             }
             else
             {
@@ -306,8 +304,7 @@ namespace MyFootballData
         }
 
         /// <summary>
-        /// Team replies always use the old-format parser, because GetMatchesForTeam only sends a
-        /// request under the old API.
+        /// Team replies under the old API use the old-format parser.
         /// </summary>
         void LoadMatchesTeam(IAsyncResult result)
         {
@@ -439,9 +436,8 @@ namespace MyFootballData
                             }
                         }
 
-                        // When stepping lands on a league table round, both the gameweek and that
-                        // round are requested, so two replies arrive and the event fires twice.
-                        // Whichever reply arrives last decides Matches.
+                        // When stepping lands on a league table round, only its gameweek is
+                        // requested.
                         if (nextType == "table")
                         {
                             // ActiveGameWeek 0 means no gameweek was chosen yet, so the service's
@@ -452,7 +448,6 @@ namespace MyFootballData
                                 MatchSettings.I.ActiveGameWeek = Convert.ToInt32(gameweek);
                             }
                             this.GetMatchesGameWeek(seasonId, Convert.ToInt32(MatchSettings.I.ActiveGameWeek));
-                            this.GetMatchesRound(roundId);
                             // Remembered so the next call steps relative to this round.
                             MatchSettings.I.LastCupRoundId = roundId;
                         }
@@ -491,8 +486,8 @@ namespace MyFootballData
                 }
             }
 
-            // Fallback: load every round whose own date range contains the stored start or the
-            // stored end date. Several rounds can match, and each one starts its own request.
+            // Fallback: load every round whose own date range overlaps the stored window. Several
+            // rounds can match, and each one starts its own request.
             if (!roundFound)
             {
                 foreach (var round in rounds)
@@ -518,12 +513,10 @@ namespace MyFootballData
 
                     if ((roundStart != DateTime.MinValue) && (roundEnd != DateTime.MinValue))
                     {
-                        // The test is by date only, and a round counts if either end of the window
-                        // falls inside it. For example, window 5–11 with a round from 10 to 16
-                        // matches because 11 lies inside. A round lying wholly inside the window,
-                        // such as 7 to 8, matches neither test.
-                        if (((startDate.Date >= roundStart.Date) && (startDate.Date <= roundEnd.Date)) ||
-                            ((endDate.Date >= roundStart.Date) && (endDate.Date <= roundEnd.Date)))
+                        // The test is by date only, and a round counts if its dates overlap the
+                        // window. For example, window 5–11 matches a round from 10 to 16 and a
+                        // round from 7 to 8.
+                        if ((startDate.Date <= roundEnd.Date) && (endDate.Date >= roundStart.Date))
                         {
                             // With several matches, the last one in document order is the one
                             // remembered.

@@ -133,8 +133,7 @@ namespace MyFootballData
             try
             {
                 var doc = XElement.Load(roundsXML);
-                // Every season gets the same Goals list. It is built from all "people" elements in
-                // the document, not only those under that season.
+                // Each season's Goals list is built from the "people" elements under that season.
                 var query = from l in doc.Descendants("season")
                             select new Round()
                             {
@@ -142,7 +141,7 @@ namespace MyFootballData
                                 // used by ParseRoundsXML.
                                 Id = l.Attribute("title").Value,
                                 Name = l.Attribute("original_name").Value,
-                                Goals = (from p in doc.Descendants("people")
+                                Goals = (from p in l.Descendants("people")
                                          select new LeagueStatistic
                                          {
                                              PersonId = p.Attribute("people_id").Value,
@@ -184,7 +183,8 @@ namespace MyFootballData
 			this.Rounds = new List<Round>();
 			try {
 				XElement doc = XElement.Parse(roundsXML);
-				var query = from l in doc.Descendants("round")
+				// The new API names the round elements "rounds", the old one "round".
+				var query = from l in doc.Descendants(Configuration.useNewApi ? "rounds" : "round")
 					select new Round() {
 						// This id is what GetStatistics sends as round_id.
 						Id = l.Attribute("round_id").Value,

@@ -49,20 +49,15 @@ namespace MyFootballData
                 // handler.
                 seasonid = allSeasons.FirstOrDefault().SeasonId;
                 ActiveSeason = seasonid;
+				if(OnActiveSeasonDownloaded != null)
+				{
+					OnActiveSeasonDownloaded(this,new EventArgs());
+				}
 				// Tables are requested only from this handler, so they always follow a successful
 				// season download.
 				GetTables(seasonid);
 
             };
-
-
-			// This fires as soon as the request is set up, before any download happens, so
-			// listeners get this event on every call whether or not a season was found;
-			// ActiveSeason may still hold the previous value.
-			if(OnActiveSeasonDownloaded != null)
-            {
-				OnActiveSeasonDownloaded(this,new EventArgs());
-            }
         }
 
 		public void GetTables (string SeasonId)

@@ -32,8 +32,8 @@ namespace MyFootballData
             AppName = appname;
             ReadCacheSettings();
             ReadUserLeagues();
-            ReadUserTeams();
             ReadFavTeam();
+            ReadUserTeams();
         }
 
         public UserPreferences(string appname, string other)
@@ -109,8 +109,8 @@ namespace MyFootballData
         {
             ReadCacheSettings();
             ReadUserLeagues();
-            ReadUserTeams();
             ReadFavTeam();
+            ReadUserTeams();
         }
 
         public void SaveAll()
