@@ -8,9 +8,6 @@ using Xunit;
 
 namespace MyFootballData.Tests
 {
-	[CollectionDefinition("Process-wide settings", DisableParallelization = true)]
-	public class ProcessWideSettings { }
-
 	[Collection("Process-wide settings")]
 	public class LocalJobsTests
 	{
@@ -103,12 +100,14 @@ namespace MyFootballData.Tests
 			var old = new UserPreferences("MyFootball", "android") { ApplicationContext = context };
 			old.UserLeagues = new List<League> { new League { LeagueId = "8" }, new League { LeagueId = "5000" } };
 			old.UserTeams = new List<Team> { NewTeam("8") };
+			old.FavouriteTeam = NewTeam("8");
 			old.SaveUserLeagues();
 			old.SaveUserTeams();
 
 			var moved = Start(context);
 			Assert.Equal(new[] { "2", "5000" }, moved.UserLeagues.Select(l => l.LeagueId));
 			Assert.Equal("8", moved.UserTeams.Single().TeamId);
+			Assert.Equal("8", moved.FavouriteTeam.TeamId);
 
 			moved.UserLeagues[0].LeagueId = "8";
 			moved.SaveUserLeagues();
