@@ -8,6 +8,8 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
 
@@ -121,7 +123,7 @@ namespace FootballServices
 			{
 				["text"] = p.Text, ["created_at"] = Created(p), ["user"] = new JsonObject { ["profile_image_url"] = p.Image, ["screen_name"] = p.ScreenName },
 			}).ToArray());
-			return new Reply { ContentType = "application/json; charset=utf-8", Body = array.ToJsonString() };
+			return new Reply { ContentType = "application/json; charset=utf-8", Body = array.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }) };
 		}
 
 		public Reply AnswerXml(Request r)
