@@ -134,8 +134,8 @@ namespace MyFootballData.Tests
 			Assert.Equal("3101,3004,3005,3103", Ids(loader.Matches));
 		}
 
-		[Fact]
-		public void MatchDetailWithHeadToHead()
+		/// <summary>Loads the detail of CityLiverpool and waits for its detail, head-to-head and statistics events.</summary>
+		internal static MatchDetailLoader LoadMatchDetail()
 		{
 			var loader = new MatchDetailLoader();
 			var headToHead = new ManualResetEventSlim();
@@ -143,8 +143,14 @@ namespace MyFootballData.Tests
 			loader.OnHead2HeadDownloaded += (s, e) => headToHead.Set();
 			loader.OnMatchStatsDownloaded += (s, e) => stats.Set();
 			Assert.True(Raised(h => loader.OnMatchDetailDownloaded += h, () => loader.GetMatchDetail(CityLiverpool)));
-			Assert.True(headToHead.Wait(10000) && stats.IsSet);
+			Assert.True(headToHead.Wait(10000) && stats.Wait(10000));
+			return loader;
+		}
 
+		[Fact]
+		public void MatchDetailWithHeadToHead()
+		{
+			var loader = LoadMatchDetail();
 			var match = Assert.Single(loader.MatchDetail);
 			Assert.Equal(new[] { "G", "G", "PG" }, match.GoalEvents.Select(e => e.Code));
 			Assert.Equal("2", match.GoalEvents[1].MinuteExtra);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using MyFootballData;
 using Xunit;
 using static MyFootballData.Tests.NewApiTests;
@@ -65,14 +64,7 @@ namespace MyFootballData.Tests
 		[Fact]
 		public void MatchDetailHeadToHeadAndStatistics()
 		{
-			var loader = new MatchDetailLoader();
-			var headToHead = new ManualResetEventSlim();
-			var stats = new ManualResetEventSlim();
-			loader.OnHead2HeadDownloaded += (s, e) => headToHead.Set();
-			loader.OnMatchStatsDownloaded += (s, e) => stats.Set();
-			Assert.True(Raised(h => loader.OnMatchDetailDownloaded += h, () => loader.GetMatchDetail(CityLiverpool)));
-			Assert.True(headToHead.Wait(10000) && stats.Wait(10000));
-
+			var loader = LoadMatchDetail();
 			var match = Assert.Single(loader.MatchDetail);
 			Assert.Equal(new[] { "G", "G", "PG" }, match.GoalEvents.Select(e => e.Code));
 			Assert.Equal(new[] { "YC", "RC" }, match.BookingEvents.Select(e => e.Code));
