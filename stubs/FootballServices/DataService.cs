@@ -93,6 +93,8 @@ namespace FootballServices
 
 		static DateTime Kickoff(Match m) => DateTime.ParseExact(m.Date + " " + m.Time, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
+		static string Percent(int n, int total) => total == 0 ? "0" : Math.Round(100.0 * n / total).ToString(CultureInfo.InvariantCulture);
+
 		static bool Finished(Match m) => m.Status == "Played";
 
 		static string Score(int[] score, int i) => score == null ? "" : score[i].ToString();
@@ -287,7 +289,7 @@ namespace FootballServices
 			if (t == null) return null;
 			var matches = data.Matches.Where(m => Finished(m) && (m.A == t.Id || m.B == t.Id)).ToList();
 			int Count(Func<int, int, bool> test) => matches.Count(m => m.A == t.Id ? test(m.Score[0], m.Score[1]) : test(m.Score[1], m.Score[0]));
-			string Percent(int n) => matches.Count == 0 ? "0" : Math.Round(100.0 * n / matches.Count).ToString(CultureInfo.InvariantCulture);
+			string Percent(int n) => DataService.Percent(n, matches.Count);
 			return new XElement("team", A("team_id", t.Id), A("club_name", t.Name),
 				new XElement("data", A("type", "total"), A("matches", matches.Count), A("won_percent", Percent(Count((own, other) => own > other))),
 					A("lost_percent", Percent(Count((own, other) => own < other))), A("draw_percent", Percent(Count((own, other) => own == other))),
@@ -380,7 +382,7 @@ namespace FootballServices
 			}
 			object Percentages(string type, List<Match> games)
 			{
-				string Percent(int n) => games.Count == 0 ? "0" : Math.Round(100.0 * n / games.Count).ToString(CultureInfo.InvariantCulture);
+				string Percent(int n) => DataService.Percent(n, games.Count);
 				int wins1 = games.Count(m => m.A == team1 ? m.Score[0] > m.Score[1] : m.Score[1] > m.Score[0]);
 				int draws = games.Count(m => m.Score[0] == m.Score[1]);
 				return new XElement("data", A("type", type), A("matches", games.Count), A("team_1_percent", Percent(wins1)),

@@ -18,16 +18,18 @@ namespace FootballServices
 	public class NewsService
 	{
 		readonly DataSet data;
+		readonly DataService service;
 
-		public NewsService(DataSet data)
+		public NewsService(DataSet data, DataService service)
 		{
 			this.data = data;
+			this.service = service;
 		}
 
 		public Reply Answer(Request r)
 		{
 			if (r.Header("method") != "get_news") return Reply.Error(400, "unknown method");
-			if (r.Header("h") != DataService.Hash("get_news" + "YOUR_API_SECRET")) return Reply.Error(403, "wrong h");
+			if (r.Header("h") != DataService.Hash("get_news" + service.Secret)) return Reply.Error(403, "wrong h");
 			var items = data.News.OrderByDescending(n => DateTime.Parse(n.Published, CultureInfo.InvariantCulture)).Select(n => new XElement("item",
 				new XElement("title", n.Title), new XElement("description", n.Description), new XElement("pubDate", n.Published),
 				n.Image == null ? null : new XElement("enclosure", new XAttribute("url", n.Image), new XAttribute("type", "image/jpeg")),

@@ -63,7 +63,7 @@ namespace FootballServices
 		public ServicesServer(DataSet data, int port = 0)
 		{
 			Data = new DataService(data);
-			News = new NewsService(data);
+			News = new NewsService(data, Data);
 			Twitter = new TwitterService(data);
 			certificate = MakeCertificate("api.twitter.com");
 			CertificateFile = Path.Combine(Path.GetTempPath(), "footballservices-" + Guid.NewGuid().ToString("N") + ".pem");
