@@ -293,10 +293,10 @@ namespace MyFootballData
 		/// </summary>
 		public string GetNumberForTableZoneNew(string zone)
 		{
-			if (zone.Equals("Next Round") || zone.Equals("Promotion"))
+			if (zone.Equals("Next Round") || zone.Equals("Promotion") || zone.Equals("UEFA Championsleague"))
 			{
 				return "2";
-			}else if (zone.Equals("UEFA Championsleague") || zone.Equals("UEFA Championsleague Qualification") || zone.Equals("Promotion Playoff")|| zone.Equals("Playoff")){
+			}else if (zone.Equals("UEFA Championsleague Qualification") || zone.Equals("Promotion Playoff")|| zone.Equals("Playoff")){
 				return "1";
 			}else if (zone.Equals("UEFA Europa League") || zone.Equals("UEFA Europa League Qualification") || zone.Equals("Promotion Round")){
 				return "4";

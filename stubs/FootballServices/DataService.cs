@@ -55,11 +55,12 @@ namespace FootballServices
 			};
 			oldApi = new Dictionary<string, Func<Request, object>>(shared)
 			{
-				["get_matches_live"] = r => Competitions(r.Param("now_playing") == "yes" ? data.Matches.Where(m => m.Status == "Playing")
+				["get_matches_live"] = r => Competitions(r.Optional("type") == "match" ? MatchById(r.Param("id"))
+					: r.Param("now_playing") == "yes" ? data.Matches.Where(m => m.Status == "Playing")
 					: data.Matches.Where(m => m.Date == r.Param("date")), r.Optional("detailed") == "yes"),
 				["get_head_2_head_statistics"] = r => Head2Head(r.Param("team_1_id"), r.Param("team_2_id")),
 				["get_match_statistics"] = r => MatchById(r.Param("id")).SelectMany(m => m.Stats.Select(s =>
-					new XElement("data", A("type", s.Key), A("value_team_A", s.Value[0]), A("value_team_B", s.Value[1])))),
+					new XElement("data", A("type", s.Key == "shots_on_target" ? "shots_target" : s.Key == "shots_off_target" ? "shots_wide" : s.Key), A("value_team_A", s.Value[0]), A("value_team_B", s.Value[1])))),
 				["get_squads"] = r => Squad(r.Param("id")),
 				["get_career"] = r => Career(data.Player(r.Param("id"))),
 				["get_teams"] = r => Team(data.Team(r.Param("id")), 0),
@@ -395,14 +396,14 @@ namespace FootballServices
 			return new XElement("head2head", summaries, new XElement("matches", meetings.Select(m => MatchElement(m, false))));
 		}
 
-		/// <summary>Clubs of a competition: those that play a match in one of its seasons.</summary>
+		/// <summary>Moves to clubs of a competition (those that play a match in one of its seasons), newest first.</summary>
 		object Transfers(string competitionId, string startDate)
 		{
 			var c = Competition(competitionId);
 			if (c == null) return null;
 			var seasons = c.Seasons.Select(s => s.Id).ToList();
 			var clubs = data.Matches.Where(m => seasons.Contains(m.SeasonId)).SelectMany(m => new[] { m.A, m.B }).ToHashSet();
-			return data.Transfers.Where(t => clubs.Contains(t.TeamId) && Day(t.Start) >= Day(startDate)).Select(t =>
+			return data.Transfers.Where(t => clubs.Contains(t.TeamId) && Day(t.Start) >= Day(startDate)).OrderByDescending(t => Day(t.Start)).Select(t =>
 			{
 				var p = data.Player(t.PersonId);
 				return new XElement("person", A("name", p.Name), A("person_id", p.Id), A("position", p.Position),

@@ -206,7 +206,7 @@ namespace MyFootballData.Tests
 			var round = Assert.Single(loader.Rounds);
 			Assert.Equal(new[] { "Manchester City", "Liverpool", "Arsenal", "Chelsea" }, round.Rankings.Select(r => r.ClubName));
 			Assert.Equal(new[] { "8", "7", "5", "1" }, round.Rankings.Select(r => r.Points));
-			Assert.Equal(new[] { "1", "1", "4", "6" }, round.Rankings.Select(r => r.RankId));
+			Assert.Equal(new[] { "2", "1", "4", "6" }, round.Rankings.Select(r => r.RankId));
 		}
 
 		[Fact]

@@ -74,8 +74,15 @@ namespace MyFootballData.Tests
 			Assert.Equal(new[] { ("total", "3", "33", "33", "33"), ("team_1_home", "1", "100", "0", "0"), ("team_2_home", "2", "0", "50", "50") },
 				loader.Head2HeadData.Select(d => (d.Type, d.Matches, d.TeamAPercent, d.TeamBPercent, d.DrawPercent)));
 			Assert.Equal("3001,3103,3007,3108", Ids(loader.Head2HeadMatches));
-			Assert.Equal(new[] { "shots_on_target 6-3", "shots_off_target 4-5", "corners 7-2", "fouls 9-12" },
+			Assert.Equal(new[] { "shots_target 6-3", "shots_wide 4-5", "corners 7-2", "fouls 9-12" },
 				loader.MatchStats.Select(s => s.Type + " " + s.TeamAValue + "-" + s.TeamBValue));
+
+			// A match in play goes through the live method.
+			loader = new MatchDetailLoader();
+			Assert.True(Raised(h => loader.OnMatchDetailDownloaded += h,
+				() => loader.GetMatchDetail(new Match { MatchId = "3009", TeamAId = "503", TeamBId = "502", Status = "Playing" })));
+			match = Assert.Single(loader.MatchDetail);
+			Assert.Equal(("3009", "B. Okoye"), (match.MatchId, match.GoalEvents.Single().Person));
 		}
 
 		[Fact]
