@@ -160,7 +160,7 @@ namespace MyFootballData
 			
 			string device = "device";
 			
-			Uri uri = new Uri("http://logs.example/tmp/ipadlog.php?device=" + device + "&log=" + log);
+			Uri uri = new Uri("http://logs.example/tmp/ipadlog.php?device=" + device + "&log=" + Uri.EscapeDataString(log));
 			wc.DownloadStringAsync(uri);
 		}
 	}

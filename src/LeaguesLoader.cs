@@ -57,7 +57,13 @@ namespace MyFootballData
 					}
 				}
 			}
-			catch(Exception){ }
+			catch(Exception)
+			{
+				if(OnLeaguesDownloaded != null)
+				{
+					this.OnLeaguesDownloaded(this, new EventArgs());
+				}
+			}
 		}
 		
 		

@@ -174,7 +174,7 @@ namespace MyFootballData
             string tr = "";
             try
             {
-                CultureInfo enGB = CultureInfo.CurrentCulture;
+                CultureInfo enGB = CultureInfo.InvariantCulture;
                 // Date and time are joined with a space and parsed as one value, so an unparseable
                 // date or time gives an empty string rather than an exception.
                 tr = DateTime.Parse(MatchDate + " " + MatchTime, enGB).ToLocalTime().ToString("ddd d MMM");
@@ -187,7 +187,7 @@ namespace MyFootballData
             string tr = "";
             try
             {
-                CultureInfo enGB = CultureInfo.CurrentCulture;
+                CultureInfo enGB = CultureInfo.InvariantCulture;
                 // The format gives, eg, "Mon 7-12"; the day and month names follow the current
                 // culture.
                 tr = DateTime.Parse(MatchDate + " " + MatchTime, enGB).ToLocalTime().ToString("ddd d-M");

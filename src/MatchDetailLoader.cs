@@ -92,7 +92,7 @@ namespace MyFootballData
 		}
 		
 		/// <summary>
-		/// Set by GetFormations and read later by the formation callback.
+		/// Set by GetFormations to the match it was last called for.
 		/// </summary>
 		public Match Match;
 		
@@ -171,7 +171,7 @@ namespace MyFootballData
 			}
 			catch (Exception ex) 
 			{
-				
+				if (this.OnMatchDetailDownloaded != null) { this.OnMatchDetailDownloaded(this, new EventArgs()); }
 			}
 		}
 		
@@ -197,7 +197,7 @@ namespace MyFootballData
 			}
 			catch (Exception ex) 
 			{
-				
+				if (this.OnHead2HeadDownloaded != null) { this.OnHead2HeadDownloaded(this, new EventArgs()); }
 			}
 		}
 		
@@ -216,19 +216,20 @@ namespace MyFootballData
 			}
 			catch (Exception ex) 
 			{
-				
+				if (this.OnMatchStatsDownloaded != null) { this.OnMatchStatsDownloaded(this, new EventArgs()); }
 			}
 		}
 		
 		/// <summary>
 		/// The replies are parsed by the Parse methods below, which raise OnInjuriesDownloaded and
-		/// OnSuspensionsDownloaded. A failed request raises nothing.
+		/// OnSuspensionsDownloaded. A failed request raises the event with the list unchanged.
 		/// </summary>
 		public void GetInjuries (Match match)
 		{
 			WebClient webClient = Configuration.GetWebClient(Configuration.methodGetInjuries, "id="+ match.MatchId +"&type=match");
 			webClient.DownloadStringCompleted += (sender, e) => {
 				if (e.Error == null) { ParseMatchInjuries(e.Result); }
+				else if (this.OnInjuriesDownloaded != null) { this.OnInjuriesDownloaded(this, new EventArgs()); }
 			};
 		}
 		
@@ -237,6 +238,7 @@ namespace MyFootballData
 			WebClient webClient = Configuration.GetWebClient(Configuration.methodGetSuspensions, "id="+ match.MatchId +"&type=match");
 			webClient.DownloadStringCompleted += (sender, e) => {
 				if (e.Error == null) { ParseMatchSuspensions(e.Result); }
+				else if (this.OnSuspensionsDownloaded != null) { this.OnSuspensionsDownloaded(this, new EventArgs()); }
 			};
 		}
 		
@@ -244,16 +246,16 @@ namespace MyFootballData
 				
 		public void GetFormations(Match match)
 		{					
-			// The formation callback only receives the request, so it reads this field when the
-			// reply arrives. The reply is split by the team ids of whichever match was set last.
+			// The formation callback is handed this call's match, so the reply is split by its own
+			// match's team ids even when another GetFormations call was made since.
 			this.Match = match;
 			
 			HttpWebRequest webRequest = Configuration.GetWebRequest(Configuration.methodGetFormation
 			                                     , "id="+ match.MatchId +"&type=match");
-			webRequest.BeginGetResponse(new AsyncCallback(LoadFormation), webRequest);
+			webRequest.BeginGetResponse(result => LoadFormation(result, match), webRequest);
 		}
 		
-		private void LoadFormation(IAsyncResult result) 
+		private void LoadFormation(IAsyncResult result, Match match) 
 		{
 			try 
 			{
@@ -262,12 +264,13 @@ namespace MyFootballData
 				{
 					if (response != null)
 					{		
-						ParseMatchFormation(response.GetResponseStream(), this.Match);						
+						ParseMatchFormation(response.GetResponseStream(), match);						
 					}
 				} 
 			}
 			catch(Exception ex)
 			{
+				if (this.OnFormationDownloaded != null) { this.OnFormationDownloaded(this, new EventArgs()); }
 			}
 		}
 		
@@ -344,6 +347,7 @@ namespace MyFootballData
 			{
 				Console.WriteLine("Error formation: " +  ex.Message);
 				if (this.OnFormationDownloaded != null) { this.OnFormationDownloaded(this, new EventArgs()); }
+				return;
 			}
 			
 			if (this.OnFormationDownloaded != null) { this.OnFormationDownloaded(this, new EventArgs()); }
@@ -485,6 +489,7 @@ namespace MyFootballData
 				
 				this.Head2HeadMatches = new List<Match>();
 				if (this.OnHead2HeadDownloaded != null) { this.OnHead2HeadDownloaded(this, new EventArgs()); }
+				return;
 			}
 			
 			// Drops matches that are not finished, so only completed meetings remain in the
@@ -555,6 +560,7 @@ namespace MyFootballData
 			{
 				Console.WriteLine("Error h2h: " +  ex.Message);
 				if (this.OnHead2HeadDownloaded != null) { this.OnHead2HeadDownloaded(this, new EventArgs()); }
+				return;
 			}
 			
 			this.Head2HeadMatches = head2HeadMatches;	
@@ -592,6 +598,7 @@ namespace MyFootballData
 				this.MatchStats = tmpMatchStatsData;
 				Console.WriteLine("Error: " +  ex.Message);
 				if (this.OnMatchStatsDownloaded != null) { this.OnMatchStatsDownloaded(this, new EventArgs()); }
+				return;
 			}
 			
 			this.MatchStats = tmpMatchStatsData;	

@@ -38,9 +38,8 @@ namespace MyFootballData
         public DateTime endDate;
 
         /// <summary>
-        /// Raised after every parse that runs, including one that failed partway. It is never
-        /// raised when the request itself fails, because the Load callbacks swallow that exception
-        /// before any parser runs.
+        /// Raised after every parse that runs, including one that failed partway, and when the
+        /// request itself fails, with Matches and GroupMatches unchanged.
         /// </summary>
         public event EventHandler OnMatchesDownloaded;
 
@@ -114,8 +113,8 @@ namespace MyFootballData
             try
             {
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                // EndGetResponse throws on HTTP errors and network failures. The catch below drops
-                // those, so no event is raised and GroupMatches keeps its previous value.
+                // EndGetResponse throws on HTTP errors and network failures. The catch below raises
+                // the event for those, and GroupMatches keeps its previous value.
                 using (WebResponse r = request.EndGetResponse(result))
                 {
                     if (r != null)
@@ -135,6 +134,10 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
+                if (OnMatchesDownloaded != null)
+                {
+                    OnMatchesDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -230,7 +233,8 @@ namespace MyFootballData
 
         /// <summary>
         /// Callback for the season rounds list. It starts further requests itself instead of
-        /// raising the event, so the event fires only when those requests are parsed.
+        /// raising the event, so the event fires when those requests are parsed, or here when
+        /// the rounds request or its parse fails.
         /// </summary>
         void LoadRoundsGameWeek(IAsyncResult result)
         {
@@ -247,6 +251,10 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
+                if (OnMatchesDownloaded != null)
+                {
+                    OnMatchesDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -276,6 +284,10 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
+                if (OnMatchesDownloaded != null)
+                {
+                    OnMatchesDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -300,6 +312,10 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
+                if (OnMatchesDownloaded != null)
+                {
+                    OnMatchesDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -321,6 +337,10 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
+                if (OnMatchesDownloaded != null)
+                {
+                    OnMatchesDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -642,14 +662,15 @@ namespace MyFootballData
             }
             catch (Exception e)
             {
-                // After a failure the event is raised here and again below, so handlers can run
-                // twice for one reply.
+                // After a failure the groups completed so far are stored and the event is raised
+                // once, here.
                 Console.WriteLine("Error: " + e.Message);
                 this.GroupMatches = matchGroups;
                 if (OnMatchesDownloaded != null)
                 {
                     OnMatchesDownloaded(this, new EventArgs());
                 }
+                return matchGroups;
             }
 
             this.GroupMatches = matchGroups;
@@ -777,11 +798,11 @@ namespace MyFootballData
                 }
             }
 
+            // The list is sorted before it is stored, so replies parsed at once on other threads
+            // never sort the same list. List.Sort is not stable, so matches with equal times may
+            // swap.
+            matches.Sort((e1, e2) => e1.MatchDateTime.CompareTo(e2.MatchDateTime));
             this.Matches = matches;
-            // The sort runs on the shared list after it is stored, so a handler reading Matches
-            // during the sort could see a partly sorted list. List.Sort is not stable, so matches
-            // with equal times may swap.
-            this.Matches.Sort((e1, e2) => e1.MatchDateTime.CompareTo(e2.MatchDateTime));
 
             if (OnMatchesDownloaded != null)
             {
@@ -1494,11 +1515,10 @@ namespace MyFootballData
 
                         try
                         {
-                            // Unlike the new parser, this uses DateTime.Parse with the current
-                            // culture, so the accepted forms depend on the device settings. A
-                            // failure leaves MatchDateTime at its default, so the match sorts
-                            // first.
-                            m.MatchDateTime = DateTime.Parse(m.MatchDate + " " + m.MatchTime).ToLocalTime();
+                            // Unlike the new parser, this uses DateTime.Parse, in the invariant
+                            // culture. A failure leaves MatchDateTime at its default, so the match
+                            // sorts first.
+                            m.MatchDateTime = DateTime.Parse(m.MatchDate + " " + m.MatchTime, CultureInfo.InvariantCulture).ToLocalTime();
                         }
                         catch (Exception)
                         {
@@ -1517,8 +1537,8 @@ namespace MyFootballData
                 }
             }
 
+            matches.Sort((e1, e2) => e1.MatchDateTime.CompareTo(e2.MatchDateTime));
             this.Matches = matches;
-            this.Matches.Sort((e1, e2) => e1.MatchDateTime.CompareTo(e2.MatchDateTime));
 
             if (OnMatchesDownloaded != null)
             {

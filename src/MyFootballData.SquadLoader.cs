@@ -85,6 +85,10 @@ namespace MyFootballData
             catch (Exception e)
             {
                 //no internet connection
+                if (this.OnSquadLoaded != null)
+                {
+                    OnSquadLoaded(this, new EventArgs());
+                }
             }
         }
 
@@ -101,8 +105,8 @@ namespace MyFootballData
                 query = from c in doc.Descendants("people")
                         select new Player()
                         {
-                            // Each Value read throws if that attribute is missing. Only the ToList
-                            // call below runs this projection, because the query is lazy.
+                            // Each Value read throws if that attribute is missing, when the ToList
+                            // call inside the try runs this lazy projection.
                             PersonId = c.Attribute("people_id").Value,
                             Name = c.Attribute("match_name").Value,
                             Position = c.Attribute("position").Value,
@@ -112,11 +116,11 @@ namespace MyFootballData
                             BirthCountry = c.Attribute("country_of_birth").Value,
                             PersonType = "",
                         };
+                query = query.ToList();
             }
             catch (Exception e)
             {
-                // This catch only covers loading the XML. Errors from a missing attribute happen
-                // later, at ToList.
+                // Covers loading the XML and a missing attribute; Players keeps its value.
                 Console.WriteLine(e.Message);
                 //canceling download -> jump directly to finished-event
                 if (this.OnSquadLoaded != null)
@@ -125,7 +129,6 @@ namespace MyFootballData
                 }
                 return;
             }
-            // Running the query here is where missing attributes throw, outside the try.
             Players = query.ToList<Player>();
             //throw finished-event
             if (this.OnSquadLoaded != null)
@@ -148,7 +151,7 @@ namespace MyFootballData
                         select new Player()
                         {
                             // Any missing attribute, or a missing "statistics" child, throws when
-                            // ToList runs.
+                            // ToList runs inside the try.
                             PersonId = c.Attribute("person_id").Value,
                             Name = c.Attribute("name").Value,
                             PersonType = c.Attribute("type").Value,
@@ -171,6 +174,7 @@ namespace MyFootballData
                             MinutesPlayed = c.Element("statistics").Attribute("minutes_played").Value
 
                         };
+                query = query.ToList();
             }
             catch (Exception e)
             {
@@ -182,7 +186,6 @@ namespace MyFootballData
                 }
                 return;
             }
-            // The query runs here, outside the try, so a bad person element fails the whole call.
             Players = query.ToList<Player>();
             //throw finished-event
             if (this.OnSquadLoaded != null)

@@ -22,8 +22,8 @@ namespace MyFootballData
         /// </summary>
         public event EventHandler OnRoundsDownloaded;
         /// <summary>
-        /// Raised after statistics are parsed. Listeners may receive it more than once for a single
-        /// load.
+        /// Raised after statistics are parsed. With GetStatistics, a round whose reply fails to parse
+        /// raises it once more before the end.
         /// </summary>
         public event EventHandler OnStatisticsDownloaded;
 		
@@ -62,6 +62,10 @@ namespace MyFootballData
             catch (Exception e)
             {
                 //no internet connection
+                if (this.OnStatisticsDownloaded != null)
+                {
+                    OnStatisticsDownloaded(this, new EventArgs());
+                }
             }
         }		
 		
@@ -110,8 +114,10 @@ namespace MyFootballData
 				HttpWebRequest request = Configuration.GetWebRequest(Configuration.methodGetPlayerStatistics, "round_id=" + round.Id);
 				// A failed request throws here. That skips the rest of the rounds and the finished
 				// event.
-				WebResponse response = request.GetResponse();
-				this.ParseStatisticsXML(response.GetResponseStream(), round);
+				using (WebResponse response = request.GetResponse())
+				{
+					this.ParseStatisticsXML(response.GetResponseStream(), round);
+				}
 			}
             //throw finished-event
             if (this.OnStatisticsDownloaded != null)
@@ -166,6 +172,7 @@ namespace MyFootballData
                 {
                     OnStatisticsDownloaded(this, new EventArgs());
                 }
+                return;
             }
             //throw finished-event
             if (this.OnStatisticsDownloaded != null)
@@ -199,6 +206,7 @@ namespace MyFootballData
                 {
                     OnRoundsDownloaded(this, new EventArgs());
                 }
+                return;
 			}
             //throw finished-event
             if (this.OnRoundsDownloaded != null)

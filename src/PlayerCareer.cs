@@ -233,9 +233,8 @@ namespace MyFootballData
         }
 
         /// <summary>
-        /// Runs on a thread-pool callback, so the event is raised off the UI thread. Request or
-        /// network failures are swallowed and the event is never raised, so listeners must not wait
-        /// on it indefinitely.
+        /// Runs on a thread-pool callback, so the event is raised off the UI thread. On a request or
+        /// network failure the event is raised with PlayerCareer unchanged.
         /// </summary>
         private void LoadCareer(IAsyncResult result)
         {
@@ -260,6 +259,10 @@ namespace MyFootballData
             }
             catch (Exception)
             {
+                if (OnPlayerCareerDownloaded != null)
+                {
+                    OnPlayerCareerDownloaded(this, new EventArgs());
+                }
             }
         }
 
@@ -300,7 +303,7 @@ namespace MyFootballData
                                   {
                                       ClubName = m.Attribute("team_name").Value,
                                       StartDate = m.Attribute("start_date").Value,
-                                      EndDate = m.Attribute("end_date").Value,
+                                      EndDate = m.Attribute("end_date") != null ? m.Attribute("end_date").Value : "",
                                       Country = m.Attribute("team_area").Value,
                                       PlayerStats = (from s in m.Descendants("season_statistic")
                                                      select new PlayerStatistics()

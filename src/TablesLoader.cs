@@ -40,14 +40,22 @@ namespace MyFootballData
 					return;
 				}
 
-				var root = XElement.Parse(e.Result);
+				try {
+					var root = XElement.Parse(e.Result);
 
-		    	var allSeasons = root.Descendants("season").Select(l => new { SeasonId = l.Attribute("season_id").Value }); 
+					var allSeasons = root.Descendants("season").Select(l => new { SeasonId = l.Attribute("season_id").Value }); 
 
-                // Only the first season element in document order is taken; with no season
-                // element, FirstOrDefault returns null and reading SeasonId throws inside the
-                // handler.
-                seasonid = allSeasons.FirstOrDefault().SeasonId;
+					// Only the first season element in document order is taken.
+					seasonid = allSeasons.FirstOrDefault().SeasonId;
+				} catch (Exception) {
+					// A reply with no season element, or one that cannot be read, is handled like a
+					// download error.
+					if(OnActiveSeasonDownloaded != null)
+					{
+						OnActiveSeasonDownloaded(this,new EventArgs());
+					}
+					return;
+				}
                 ActiveSeason = seasonid;
 				if(OnActiveSeasonDownloaded != null)
 				{
@@ -75,8 +83,8 @@ namespace MyFootballData
 
 		/// <summary>
 		/// Runs on the thread-pool thread of the response callback, so OnTablesDownloaded is raised
-		/// off the UI thread. Any exception, including a missing attribute during parsing, is
-		/// swallowed and OnTablesDownloaded is then not raised.
+		/// off the UI thread. On any exception, a failed request or a missing attribute during
+		/// parsing, OnTablesDownloaded is raised with Rounds unchanged.
 		/// </summary>
 		private void LoadTables (IAsyncResult result)
 		{
@@ -92,7 +100,9 @@ namespace MyFootballData
 					}
 				}
 			} catch (Exception) {
-
+				if (OnTablesDownloaded != null) {
+					OnTablesDownloaded (this, new EventArgs ());
+				}
 			}
 		}
 

@@ -63,8 +63,8 @@ namespace MyFootballData
 
 
 		/// <summary>
-		/// Callback for GetTeam. A failed request or read is swallowed here, so OnTeamDownloaded is
-		/// not raised for it.
+		/// Callback for GetTeam. A failed request or read raises OnTeamDownloaded with Team
+		/// unchanged.
 		/// </summary>
 		private void LoadTeam(IAsyncResult result)
 		{
@@ -89,7 +89,10 @@ namespace MyFootballData
 					}
 				}
 
-			}catch(Exception ex){}
+			}catch(Exception ex){
+				if (OnTeamDownloaded != null)
+					OnTeamDownloaded(this, new EventArgs());
+			}
 		}
 
 
@@ -102,8 +105,8 @@ namespace MyFootballData
 
 
 		/// <summary>
-		/// Callback for GetTeamStatistics. A failed request is swallowed, so OnTeamStatsDownloaded
-		/// is not raised for it.
+		/// Callback for GetTeamStatistics. A failed request raises OnTeamStatsDownloaded with
+		/// TeamStats unchanged.
 		/// </summary>
 		private void LoadTeamStats(IAsyncResult result)
 		{
@@ -119,7 +122,10 @@ namespace MyFootballData
 					}
 				}
 
-			}catch(Exception ex){}
+			}catch(Exception ex){
+				if (OnTeamStatsDownloaded != null)
+					OnTeamStatsDownloaded(this, new EventArgs());
+			}
 		}
 
 
@@ -224,11 +230,10 @@ namespace MyFootballData
 				
 				if (OnTeamDownloaded != null)
 					OnTeamDownloaded(this, new EventArgs());
-
+				return;
 			}
 
-			// Assigned even after a parse error, in which case the list is empty and Team becomes
-			// null.
+			// Null when the reply had no team element; a parse error above leaves Team unchanged.
 			Team = teams.FirstOrDefault();
 
 
@@ -272,10 +277,10 @@ namespace MyFootballData
 
 				if (OnTeamDownloaded != null)
 					OnTeamDownloaded(this, new EventArgs());
-				
+				return;
 			}
 
-			// Null when the reply had no team element or parsing failed.
+			// Null when the reply had no team element; a parse error above leaves Team unchanged.
 			Team = teams.FirstOrDefault();
 
 
@@ -287,8 +292,8 @@ namespace MyFootballData
 
 
 		/// <summary>
-		/// Parses form statistics. TeamStats becomes null when there is no team element or parsing
-		/// fails.
+		/// Parses form statistics. TeamStats becomes null when there is no team element, and is left
+		/// unchanged when parsing fails.
 		/// </summary>
 		public void ParseTeamStatsXML(Stream teamStatsXML){
 			TeamStats statsList = null;
@@ -300,14 +305,13 @@ namespace MyFootballData
 				var teamStats = from l in xdoc.Descendants("team")
 								select new TeamStats{
 					// Only the first data element under a team is read. If a team has no data
-					// element, FirstOrDefault returns null, so the access throws and the whole
-					// parse fails.
-					FormType            		= (l.Descendants("data").FirstOrDefault().Attribute("type") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("type").Value : ""),
-					FormTotalMatches    		= (l.Descendants("data").FirstOrDefault().Attribute("matches") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("matches").Value : ""),
-					FormWonPercent      		= (l.Descendants("data").FirstOrDefault().Attribute("won_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("won_percent").Value : ""),
-					FormLostPercent     		= (l.Descendants("data").FirstOrDefault().Attribute("lost_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("lost_percent").Value : ""),
-					FormDrawPercent     		= (l.Descendants("data").FirstOrDefault().Attribute("draw_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("draw_percent").Value : ""),
-					FormCleanSheets     		= (l.Descendants("data").FirstOrDefault().Attribute("clean_sheets") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("clean_sheets").Value : ""),
+					// element, its form fields are "".
+					FormType            		= (l.Descendants("data").FirstOrDefault()?.Attribute("type") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("type").Value : ""),
+					FormTotalMatches    		= (l.Descendants("data").FirstOrDefault()?.Attribute("matches") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("matches").Value : ""),
+					FormWonPercent      		= (l.Descendants("data").FirstOrDefault()?.Attribute("won_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("won_percent").Value : ""),
+					FormLostPercent     		= (l.Descendants("data").FirstOrDefault()?.Attribute("lost_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("lost_percent").Value : ""),
+					FormDrawPercent     		= (l.Descendants("data").FirstOrDefault()?.Attribute("draw_percent") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("draw_percent").Value : ""),
+					FormCleanSheets     		= (l.Descendants("data").FirstOrDefault()?.Attribute("clean_sheets") != null ? 	l.Descendants("data").FirstOrDefault().Attribute("clean_sheets").Value : ""),
 					TeamId              		= (l.Attribute("team_id") != null ? l.Attribute("team_id").Value : ""),
 					ClubName            		= (l.Attribute("club_name") != null ? l.Attribute("club_name").Value : ""),
 					SeasonTitle         		= (l.Attribute("season_title") != null ? l.Attribute("season_title").Value : ""),
@@ -327,7 +331,7 @@ namespace MyFootballData
 
 				if (OnTeamStatsDownloaded != null)
 					OnTeamStatsDownloaded(this, new EventArgs());
-
+				return;
 			}
 
 

@@ -187,8 +187,8 @@ namespace MyFootballData
 
 
 		/// <summary>
-		/// Callback for GetTransfers. A failed request is swallowed, so OnTransfersLoaded is not
-		/// raised for it.
+		/// Callback for GetTransfers. A failed request raises OnTransfersLoaded with Transfers
+		/// unchanged.
 		/// </summary>
 		private void LoadTransfers(IAsyncResult result){
 
@@ -205,7 +205,10 @@ namespace MyFootballData
 				}
 
 
-			}catch(Exception ex){}
+			}catch(Exception ex){
+				if (OnTransfersLoaded != null)
+					OnTransfersLoaded(this, new EventArgs());
+			}
 		}
 
 
@@ -260,9 +263,9 @@ namespace MyFootballData
 						trans.ToClubName = m.ToClubName;
 						trans.ToStartDate = m.ToStartDate;
 						try{
-							// Uses the current culture. On failure StartDate stays at
+							// Uses the invariant culture. On failure StartDate stays at
 							// DateTime.MinValue, which sorts last.
-							trans.StartDate = DateTime.Parse(m.ToStartDate);
+							trans.StartDate = DateTime.Parse(m.ToStartDate, System.Globalization.CultureInfo.InvariantCulture);
 						}catch(Exception ex){}
 
 						trans.FromType = m.FromType;
@@ -309,6 +312,7 @@ namespace MyFootballData
 
 				if (OnTransfersLoaded != null)
 					OnTransfersLoaded(this, new EventArgs());
+				return;
 			}
 
 			if (OnTransfersLoaded != null)

@@ -48,6 +48,8 @@ namespace MyFootballData
 			}
 			catch (Exception ex)
 			{
+				if (OnTrophiesLoaded != null)
+					OnTrophiesLoaded(this, new EventArgs());
 			}
 		}
 
@@ -93,6 +95,7 @@ namespace MyFootballData
 				System.Console.WriteLine("Error: " + ex.Message);
 				if (OnTrophiesLoaded != null)
 					OnTrophiesLoaded(this, new EventArgs());
+				return;
 			}
 			if (OnTrophiesLoaded != null)
 				OnTrophiesLoaded(this, new EventArgs());

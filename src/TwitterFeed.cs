@@ -445,7 +445,7 @@ namespace MyFootballData
 		{
 			return "realsociedad";
 		}
-		if (team.Contains("Villareal"))
+		if (team.Contains("Villarreal"))
 		{
 			return "villarealcf";
 		}
@@ -563,10 +563,14 @@ namespace MyFootballData
             // method.
             request.GetResponseAsync().ContinueWith(t =>
             {
-                // On failure the error is only logged. The event is not raised and TwitterItems
-                // keeps its previous value.
+                // On failure the error is logged and the event is raised with TwitterItems
+                // unchanged.
                 if (t.IsFaulted)
+                {
                     Console.WriteLine("Error: " + t.Exception.InnerException.Message);
+                    if (OnTwitterDownloaded != null)
+                        OnTwitterDownloaded(this, new EventArgs());
+                }
                 else
                 {
                     string json = t.Result.GetResponseText();
@@ -635,7 +639,6 @@ namespace MyFootballData
 		{
 			WebClient wc = new WebClient();
 			Uri uri = new Uri("http://api.twitter.com/1/statuses/user_timeline.xml?screen_name=" + GetTwitterName(team)+"&count=10");
-			wc.DownloadStringAsync(uri);
 			wc.DownloadStringCompleted += (sender, e) =>
 			{
 
@@ -651,6 +654,7 @@ namespace MyFootballData
 				ParseStatusFeed(e.Result);
 
 			};
+			wc.DownloadStringAsync(uri);
 		}
 		
 		

@@ -30,6 +30,7 @@ namespace MyFootballData
         public UserPreferences(string appname)
         {
             AppName = appname;
+            ApplicationContext = Android.App.Application.Context;
             ReadCacheSettings();
             ReadUserLeagues();
             ReadFavTeam();
@@ -529,7 +530,7 @@ namespace MyFootballData
                     string prefteams = ":";
                     string favteam = "";
 
-                    foreach (Team t in this.UserTeams)
+                    foreach (Team t in this.UserTeams.ToArray())
                     {
                         if (t.PushEnabled)
                         {
@@ -579,6 +580,10 @@ namespace MyFootballData
                     loader.DownloadStringCompleted += (sender, e) => {
                         if (e.Error != null)
                         {
+                            if (OnGetMatchPushSettings != null)
+                            {
+                                OnGetMatchPushSettings(this, new EventArgs());
+                            }
                             return;
                         }
 
@@ -645,6 +650,10 @@ namespace MyFootballData
                     loader.DownloadStringCompleted += (sender, e) => {
                         if (e.Error != null)
                         {
+                            if (OnGetGeneralPushSettings != null)
+                            {
+                                OnGetGeneralPushSettings(this, new EventArgs());
+                            }
                             return;
                         }
 

@@ -91,6 +91,7 @@ namespace MyFootballData
 				System.Console.WriteLine("Error: " + ex.Message);
 				if (OnVenueLoaded != null)
 					OnVenueLoaded(this, new EventArgs());
+				return;
 			}
 			if (OnVenueLoaded != null)
 				OnVenueLoaded(this, new EventArgs());
@@ -130,6 +131,7 @@ namespace MyFootballData
 				System.Console.WriteLine("Error: " + ex.Message);
 				if (OnVenueLoaded != null)
 					OnVenueLoaded(this, new EventArgs());
+				return;
 			}
 			if (OnVenueLoaded != null)
 				OnVenueLoaded(this, new EventArgs());

@@ -1,5 +1,6 @@
-// Stand-in of the Android host: only the shared-preferences calls that UserPreferences makes.
-// One in-memory store per Context; committed values are seen by later calls with the same Context.
+// Stand-in of the Android host: only the shared-preferences calls that UserPreferences makes, and
+// the application's Context. One in-memory store per Context; committed values are seen by later
+// calls with the same Context.
 using System.Collections.Generic;
 
 namespace Android.Content
@@ -92,5 +93,16 @@ namespace Android.Preferences
 		{
 			return new SharedPreferences(context.Store);
 		}
+	}
+}
+
+namespace Android.App
+{
+	using Android.Content;
+
+	public class Application
+	{
+		/// <summary>The context of the running application, one per process.</summary>
+		public static Context Context { get; } = new Context();
 	}
 }

@@ -63,6 +63,12 @@ namespace MyFootballData.Tests
 			Assert.Equal(new[] { "FavTeamUpdate", "AllLeaguesUpdate" }, second.CacheSettings.Select(c => c.Key));
 
 			Assert.Null(Start(new Context()).AllLeagues);
+
+			// Made with the app name alone, the preferences live in the application's context.
+			var app = new UserPreferences("MyFootball");
+			app.SetFavouriteTeam(NewTeam("25", "Feyenoord"));
+			app.SaveAll();
+			Assert.Equal("Feyenoord", new UserPreferences("MyFootball").FavouriteTeam.ClubName);
 		}
 
 		[Fact]
@@ -161,6 +167,12 @@ namespace MyFootballData.Tests
 				m.TeamBETScore = "n/a";
 				Assert.Equal("2", m.TeamAScoreDisplay());
 				Assert.Equal("1", m.TeamBScoreDisplay());
+
+				// A culture with another calendar still reads the feed's date.
+				CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+				Assert.Equal(local.ToString("ddd d MMM"), m.MatchDateDisplay());
+				Assert.Equal(local.ToString("ddd d-M"), m.MatchDateDisplayShort());
+				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
 				m.MatchTime = "not a time";
 				Assert.Equal("", m.MatchTimeText());

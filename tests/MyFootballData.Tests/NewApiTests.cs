@@ -17,6 +17,8 @@ namespace MyFootballData.Tests
 
 		internal static string Ids(System.Collections.Generic.IEnumerable<Match> matches) => string.Join(",", matches.Select(m => m.MatchId));
 
+		internal static Stream Xml(string xml) => new MemoryStream(Encoding.UTF8.GetBytes(xml));
+
 		[Fact]
 		public void CompetitionsSortedByArea()
 		{
@@ -207,6 +209,13 @@ namespace MyFootballData.Tests
 			Assert.Equal(new[] { "Manchester City", "Liverpool", "Arsenal", "Chelsea" }, round.Rankings.Select(r => r.ClubName));
 			Assert.Equal(new[] { "8", "7", "5", "1" }, round.Rankings.Select(r => r.Points));
 			Assert.Equal(new[] { "2", "1", "4", "6" }, round.Rankings.Select(r => r.RankId));
+
+			var rounds = loader.Rounds;
+			Assert.True(RaisedWhenRefused(h => loader.OnTablesDownloaded += h, () => loader.GetTables("9001")));
+			Assert.Same(rounds, loader.Rounds);
+			// A competition with no season: the season event comes, the active season stays.
+			Assert.True(Raised(h => loader.OnActiveSeasonDownloaded += h, () => loader.GetActiveSeason(new League { LeagueId = "999" })));
+			Assert.Equal("9001", loader.ActiveSeason);
 		}
 
 		[Fact]
@@ -217,6 +226,9 @@ namespace MyFootballData.Tests
 			Assert.Equal(("Manchester City", "Manchester City Football Club", "601"), (loader.Team.ClubName, loader.Team.OfficialName, loader.Team.VenueId));
 			Assert.Equal("3007,3103,3005,3004,3101,3001", Ids(loader.Team.LastMatches));
 			Assert.Equal("3010,3011,3105,3107,3108", Ids(loader.Team.NextMatches));
+			var team = loader.Team;
+			Assert.True(RaisedWhenRefused(h => loader.OnTeamDownloaded += h, () => loader.GetTeam("501")));
+			Assert.Same(team, loader.Team);
 		}
 
 		[Fact]
@@ -226,6 +238,8 @@ namespace MyFootballData.Tests
 			Assert.True(Raised(h => loader.OnTeamStatsDownloaded += h, () => loader.GetTeamStatistics("501")));
 			var stats = loader.TeamStats;
 			Assert.Equal(("6", "33", "50", "17", "0"), (stats.FormTotalMatches, stats.FormWonPercent, stats.FormDrawPercent, stats.FormLostPercent, stats.FormCleanSheets));
+			Assert.True(RaisedWhenRefused(h => loader.OnTeamStatsDownloaded += h, () => loader.GetTeamStatistics("501")));
+			Assert.Same(stats, loader.TeamStats);
 		}
 
 		[Fact]
@@ -235,6 +249,11 @@ namespace MyFootballData.Tests
 			Assert.True(Raised(h => loader.OnSquadLoaded += h, () => loader.GetSquad("501")));
 			Assert.Equal(new[] { "J. Carter", "L. Brooks", "M. Hale", "T. Lund", "P. Nash" }, loader.Players.Select(p => p.Name));
 			Assert.Equal(("Attacker", "Norway", "Bergen"), (loader.Players[3].Position, loader.Players[3].Nationality, loader.Players[3].BirthPlace));
+			var players = loader.Players;
+			Assert.True(RaisedWhenRefused(h => loader.OnSquadLoaded += h, () => loader.GetSquad("501")));
+			// A person without one of the read attributes: the squad event comes, the players stay.
+			Assert.True(Raised(h => loader.OnSquadLoaded += h, () => loader.ParseSquadXMLNew(Xml("<r><people people_id='1109' match_name='K. Ames'/></r>"))));
+			Assert.Same(players, loader.Players);
 		}
 
 		[Fact]
@@ -248,6 +267,13 @@ namespace MyFootballData.Tests
 			var season = loader.PlayerCareer.Memberships[0].PlayerStats[1];
 			Assert.Equal(("27", "32"), (season.GoalsDisplay(), season.GamesPlayedDisplay()));
 			Assert.Equal("-", season.GenericNumberDisplay(""));
+			var career = loader.PlayerCareer;
+			Assert.True(RaisedWhenRefused(h => loader.OnPlayerCareerDownloaded += h, () => loader.GetPlayerCareer(new Player { PersonId = "1104" })));
+			Assert.Same(career, loader.PlayerCareer);
+
+			// The current club has no end date.
+			loader.ParseCareerXMLNew(Xml("<r><membership team_id='501' team_name='Manchester City' team_area='England' start_date='2026-07-01'/></r>"));
+			Assert.Equal(("Manchester City", ""), (loader.PlayerCareer.Memberships.Single().ClubName, loader.PlayerCareer.Memberships[0].EndDate));
 		}
 
 		[Fact]
@@ -259,6 +285,9 @@ namespace MyFootballData.Tests
 			Assert.Equal(("2026/2027", "Premier League 2026/2027"), (season.Id, season.Name));
 			Assert.Equal(new[] { "R. Vale 5", "T. Lund 5", "B. Okoye 3", "C. Palm 1", "K. Obi 1", "L. Brooks 1", "S. Kerr 1" },
 				season.Goals.Select(g => g.Name + " " + g.Count));
+			var rounds = loader.Rounds;
+			Assert.True(RaisedWhenRefused(h => loader.OnStatisticsDownloaded += h, () => loader.GetStatisticsNew("9001")));
+			Assert.Same(rounds, loader.Rounds);
 		}
 
 		[Fact]
@@ -293,6 +322,9 @@ namespace MyFootballData.Tests
 			Assert.Equal(new[] { "60M", "", "35M" }, loader.Transfers.Select(t => t.GetFormattedValue()));
 			Assert.Equal(("Manchester City", "Borussia Dortmund"), (loader.Transfers[0].ToClubName, loader.Transfers[0].FromClubName));
 			Assert.Equal("250K", new Transfer { FromValue = "250000.00" }.GetFormattedValue());
+			var transfers = loader.Transfers;
+			Assert.True(RaisedWhenRefused(h => loader.OnTransfersLoaded += h, () => loader.GetTransfers("2")));
+			Assert.Same(transfers, loader.Transfers);
 		}
 
 		[Fact]
@@ -306,6 +338,9 @@ namespace MyFootballData.Tests
 
 			Assert.True(Raised(h => loader.OnTrophiesLoaded += h, () => loader.GetTrophies("999")));
 			Assert.Empty(loader.Trophies);
+			var trophies = loader.Trophies;
+			Assert.True(RaisedWhenRefused(h => loader.OnTrophiesLoaded += h, () => loader.GetTrophies("2")));
+			Assert.Same(trophies, loader.Trophies);
 		}
 
 		[Fact]
@@ -314,24 +349,20 @@ namespace MyFootballData.Tests
 			var loader = new VenueLoader();
 			Assert.True(Raised(h => loader.OnVenueLoaded += h, () => loader.GetVenue("601")));
 			Assert.Equal(("Etihad Stadium", "53400", "2002", "-2.2004"), (loader.Venue.Name, loader.Venue.Capacity, loader.Venue.Opened, loader.Venue.Longitude));
+			// A venue without one of the read attributes raises the event once.
+			int events = 0;
+			loader.OnVenueLoaded += (s, e) => events++;
+			loader.ParseVenueXMLNew("<r><venue venue_id='601' name='Etihad Stadium'/></r>");
+			Assert.Equal((1, "53400"), (events, loader.Venue.Capacity));
 		}
 
 		[Fact]
-		public void RefusedRequestRaisesNoEventAndKeepsThePreviousResult()
+		public void RefusedRequestRaisesTheEventAndKeepsThePreviousResult()
 		{
 			var loader = new LeaguesLoader();
 			Assert.True(Raised(h => loader.OnLeaguesDownloaded += h, loader.GetLeagues));
 			var previous = loader.Leagues;
-			var password = Configuration.password;
-			Configuration.password = "not the secret";
-			try
-			{
-				Assert.False(Raised(h => loader.OnLeaguesDownloaded += h, loader.GetLeagues, 1500));
-			}
-			finally
-			{
-				Configuration.password = password;
-			}
+			Assert.True(RaisedWhenRefused(h => loader.OnLeaguesDownloaded += h, loader.GetLeagues));
 			Assert.Same(previous, loader.Leagues);
 		}
 

@@ -118,6 +118,10 @@ namespace MyFootballData.Tests
 			var lund = loader.Players.Single(p => p.Name == "T. Lund");
 			Assert.Equal(("2026/2027", "5", "left", "40"), (lund.SeasonName, lund.Goals, lund.Foot, lund.InternationalCaps));
 			Assert.Equal("0", loader.Players[0].Goals);
+			// A coach without a statistics child: the squad event comes, the players stay.
+			var players = loader.Players;
+			Assert.True(Raised(h => loader.OnSquadLoaded += h, () => loader.ParseSquadXML(Xml("<r><person person_id='1110' name='E. Lindqvist' type='coach'/></r>"))));
+			Assert.Same(players, loader.Players);
 		}
 
 		[Fact]
@@ -151,6 +155,11 @@ namespace MyFootballData.Tests
 			var loader = new VenueLoader();
 			Assert.True(Raised(h => loader.OnVenueLoaded += h, () => loader.GetVenue("501")));
 			Assert.Equal(("Etihad Stadium", "Manchester", "Arup", "53.4831"), (loader.Venue.Name, loader.Venue.City, loader.Venue.Architect, loader.Venue.Latitude));
+			// A venue without one of the read attributes raises the event once.
+			int events = 0;
+			loader.OnVenueLoaded += (s, e) => events++;
+			loader.ParseVenueXML("<r><venue venue_id='601' name='Etihad Stadium'/></r>");
+			Assert.Equal((1, "Arup"), (events, loader.Venue.Architect));
 		}
 	}
 }

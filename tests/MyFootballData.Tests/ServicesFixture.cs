@@ -38,6 +38,21 @@ namespace MyFootballData.Tests
 			start();
 			return done.Wait(milliseconds);
 		}
+
+		/// <summary>Like Raised, with a wrong secret, so the data service refuses the request.</summary>
+		public static bool RaisedWhenRefused(Action<EventHandler> subscribe, Action start)
+		{
+			var password = Configuration.password;
+			Configuration.password = "not the secret";
+			try
+			{
+				return Raised(subscribe, start);
+			}
+			finally
+			{
+				Configuration.password = password;
+			}
+		}
 	}
 
 	[CollectionDefinition("Process-wide settings", DisableParallelization = true)]
