@@ -1404,10 +1404,12 @@ namespace MyFootballData
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                this.Matches = matches;
                 if (OnMatchesDownloaded != null)
                 {
                     OnMatchesDownloaded(this, new EventArgs());
                 }
+                return matches;
             }
 
             // The result is not sorted, so matches keep reply order here, unlike in the simple
@@ -1558,8 +1560,8 @@ namespace MyFootballData
 
             try
             {
-                // A null stream raises the event here. Load then throws, and the catch and the end
-                // of the method raise it again.
+                // A null stream raises the event here. Load then throws, and the catch raises it
+                // again.
                 if (matchesXML == null)
                 {
                     if (OnMatchesDownloaded != null)
@@ -1716,10 +1718,12 @@ namespace MyFootballData
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                this.GroupMatches = matchGroups;
                 if (OnMatchesDownloaded != null)
                 {
                     OnMatchesDownloaded(this, new EventArgs());
                 }
+                return matchGroups;
             }
 
             // Partial groups are stored even after a failure, so handlers cannot tell an empty
