@@ -296,7 +296,7 @@ namespace MyFootballData.Tests
 			var loader = new StatisticsLoader();
 			var xml = "<r><season title='A' original_name='A'><people people_id='1' position='p' nationality='n' match_name='X' team_id='t' team='T' goals='3'/></season>"
 				+ "<season title='B' original_name='B'><people people_id='2' position='p' nationality='n' match_name='Y' team_id='t' team='T' goals='1'/></season></r>";
-			loader.ParseStatisticsXMLNew(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+			loader.ParseStatisticsXMLNew(Xml(xml));
 			Assert.Equal(new[] { "X", "Y" }, loader.Rounds.Select(r => r.Goals.Single().Name));
 		}
 
