@@ -144,7 +144,7 @@ namespace MyFootballData
 				// entities.
 				var xdoc = XElement.Load(XmlReader.Create(teamXML, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
 
-				var lessons = from l in xdoc.Descendants("team")
+				var query = from l in xdoc.Descendants("team")
 					select new Team{
 						TeamId       = l.Attribute("team_id").Value,
 						ClubName     = l.Attribute("current_team_name").Value,
@@ -172,24 +172,24 @@ namespace MyFootballData
 								Minute          = (last.Attribute("game_minute") != null ? last.Attribute("game_minute").Value : ""),
 								MatchDate      = last.Attribute("date_utc").Value,
 								MatchTime      = last.Attribute("time_utc").Value}).ToList(),
-						NextMatches = (from last in l.Descendants("next_matches").Descendants("match")
+						NextMatches = (from next in l.Descendants("next_matches").Descendants("match")
 								     select new Match{
-								TeamA          = last.Attribute("team_a_name").Value,
-								TeamB          = last.Attribute("team_b_name").Value,
-								MatchId        = last.Attribute("match_id").Value,
-								TeamAScore     = last.Attribute("score_a").Value,
-								TeamBScore     = last.Attribute("score_b").Value,
-								TeamAPSScore   = last.Attribute("score_pen_a").Value,
-								TeamBPSScore   = last.Attribute("score_pen_b").Value,
-								TeamAId        = last.Attribute("team_a_id").Value,
-								TeamBId        = last.Attribute("team_b_id").Value,
-								Status         = last.Attribute("status").Value,
-								Minute          = (last.Attribute("game_minute") != null ? last.Attribute("game_minute").Value : ""),
-								MatchDate      = last.Attribute("date_utc").Value,
-								MatchTime      = last.Attribute("time_utc").Value}).ToList()
+								TeamA          = next.Attribute("team_a_name").Value,
+								TeamB          = next.Attribute("team_b_name").Value,
+								MatchId        = next.Attribute("match_id").Value,
+								TeamAScore     = next.Attribute("score_a").Value,
+								TeamBScore     = next.Attribute("score_b").Value,
+								TeamAPSScore   = next.Attribute("score_pen_a").Value,
+								TeamBPSScore   = next.Attribute("score_pen_b").Value,
+								TeamAId        = next.Attribute("team_a_id").Value,
+								TeamBId        = next.Attribute("team_b_id").Value,
+								Status         = next.Attribute("status").Value,
+								Minute          = (next.Attribute("game_minute") != null ? next.Attribute("game_minute").Value : ""),
+								MatchDate      = next.Attribute("date_utc").Value,
+								MatchTime      = next.Attribute("time_utc").Value}).ToList()
 					};
 
-				teams = lessons.ToList();
+				teams = query.ToList();
 
 				// The reply carries no extra-time scores, so they are set to "" for every match.
 				foreach( Team team in teams ){
@@ -256,7 +256,7 @@ namespace MyFootballData
 				
 				var xdoc = XElement.Load(XmlReader.Create(teamXML, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
 
-				var lessons = from l in xdoc.Descendants("team")
+				var query = from l in xdoc.Descendants("team")
 					select new Team{
 						TeamId       = l.Attribute("team_id").Value,
 						ClubName     = l.Attribute("club_name").Value,
@@ -269,7 +269,7 @@ namespace MyFootballData
 						Email        = l.Attribute("email").Value,
 						ClubColors   = l.Attribute("club_colors").Value };
 
-				teams = lessons.ToList();
+				teams = query.ToList();
 
 			}catch(Exception ex){
 
@@ -296,7 +296,7 @@ namespace MyFootballData
 		/// unchanged when parsing fails.
 		/// </summary>
 		public void ParseTeamStatsXML(Stream teamStatsXML){
-			TeamStats statsList = null;
+			TeamStats stats = null;
 
 
 			try{
@@ -320,10 +320,7 @@ namespace MyFootballData
 					PositionDirection   	= (l.Attribute("position_direction") != null ? l.Attribute("position_direction").Value : "")
 				};
 
-				statsList = new TeamStats();
-				// Replaces the empty instance built on the previous line, so TeamStats can still
-				// become null.
-				statsList = teamStats.FirstOrDefault();
+				stats = teamStats.FirstOrDefault();
 
 			}catch(Exception ex){
 					
@@ -335,7 +332,7 @@ namespace MyFootballData
 			}
 
 
-			TeamStats = statsList;
+			TeamStats = stats;
 
 			if (OnTeamStatsDownloaded != null)
 				OnTeamStatsDownloaded(this, new EventArgs());

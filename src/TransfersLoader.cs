@@ -155,7 +155,7 @@ namespace MyFootballData
 	public class TransfersLoader
 	{
 
-		private List<Transfer> m_Remate;
+		private List<Transfer> m_Transfers;
 
 
 		public TransfersLoader ()
@@ -167,8 +167,8 @@ namespace MyFootballData
 
 
 		public List<Transfer> Transfers{
-			get{ return m_Remate;}
-			set{ m_Remate = value;}
+			get{ return m_Transfers;}
+			set{ m_Transfers = value;}
 		}
 
 
