@@ -89,7 +89,6 @@ namespace MyFootballData
         public void GetMatchesToday(DateTime date)
         {
             String formatedDate = date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
-            var leagues = string.Empty;
 
             if (Configuration.useNewApi)
             {
@@ -360,11 +359,11 @@ namespace MyFootballData
                 SeasonId = l.Attribute("season_id").Value
             });
 
-            var selectedSeasons = seasons.FirstOrDefault();
+            var selectedSeason = seasons.FirstOrDefault();
             var seasonId = "";
-            if (selectedSeasons != null)
+            if (selectedSeason != null)
             {
-                seasonId = selectedSeasons.SeasonId;
+                seasonId = selectedSeason.SeasonId;
             }
 
             // This query is lazy. Every foreach, Reverse, ToList, Count and ElementAt below
@@ -467,7 +466,7 @@ namespace MyFootballData
                             {
                                 MatchSettings.I.ActiveGameWeek = Convert.ToInt32(gameweek);
                             }
-                            this.GetMatchesGameWeek(seasonId, Convert.ToInt32(MatchSettings.I.ActiveGameWeek));
+                            this.GetMatchesGameWeek(seasonId, MatchSettings.I.ActiveGameWeek);
                             // Remembered so the next call steps relative to this round.
                             MatchSettings.I.LastCupRoundId = roundId;
                         }
@@ -490,7 +489,7 @@ namespace MyFootballData
                             {
                                 MatchSettings.I.ActiveGameWeek = Convert.ToInt32(gameweek);
                             }
-                            this.GetMatchesGameWeek(seasonId, Convert.ToInt32(MatchSettings.I.ActiveGameWeek));
+                            this.GetMatchesGameWeek(seasonId, MatchSettings.I.ActiveGameWeek);
                             // Clearing the remembered cup round makes the next call take the
                             // non-cup path again.
                             MatchSettings.I.LastCupRoundId = string.Empty;
@@ -696,7 +695,7 @@ namespace MyFootballData
 
                 // The round child is named "rounds" in this format, unlike "round" in the old
                 // format.
-                var rounds = doc.Descendants("competition").Select(l => new
+                var competitions = doc.Descendants("competition").Select(l => new
                 {
                     AreaName = l.Attribute("area_name").Value,
                     CompName = l.Attribute("name").Value,
@@ -724,17 +723,17 @@ namespace MyFootballData
                     })
                 });
 
-                foreach (var round in rounds)
+                foreach (var competition in competitions)
                 {
                     // First throws when a competition has no rounds child. The catch then ends
                     // parsing, and only the matches added before that competition are kept.
-                    Round r = round.RoundInfo.First();
+                    Round r = competition.RoundInfo.First();
                     League league = new League();
-                    league.LeagueId = round.CompId;
-                    league.LeagueName = round.CompName;
-                    league.AreaName = round.AreaName;
+                    league.LeagueId = competition.CompId;
+                    league.LeagueName = competition.CompName;
+                    league.AreaName = competition.AreaName;
 
-                    foreach (var match in round.Matches)
+                    foreach (var match in competition.Matches)
                     {
                         Match m = new Match();
                         m.League = league;
@@ -833,9 +832,7 @@ namespace MyFootballData
                     }
                 }
 
-                XElement doc = null;
-
-                doc = XElement.Load(matchesXML);
+                XElement doc = XElement.Load(matchesXML);
 
                 var competitions = doc.Descendants("competition").Select(l => new
                 {
@@ -1221,9 +1218,9 @@ namespace MyFootballData
             // Built after the catch, so a partial parse still returns whatever groups were
             // completed.
             List<Match> matches = new List<Match>();
-            foreach (MatchGroup groups in matchGroups) 
+            foreach (MatchGroup matchGroup in matchGroups) 
             {
-                foreach (Match match in groups.Matches) 
+                foreach (Match match in matchGroup.Matches) 
                 {
                     matches.Add(match);
                 }
@@ -1249,7 +1246,7 @@ namespace MyFootballData
 
             try
             {
-                var rounds = leagues.Descendants("competition").Select(l => new
+                var competitions = leagues.Descendants("competition").Select(l => new
                 {
                     AreaName = l.Attribute("area_name").Value,
                     CompName = l.Attribute("name").Value,
@@ -1351,14 +1348,14 @@ namespace MyFootballData
                     })
                 });
 
-                foreach (var round in rounds)
+                foreach (var competition in competitions)
                 {
-                    Round r = round.RoundInfo.First();
+                    Round r = competition.RoundInfo.First();
                     League league = new League();
-                    league.LeagueId = round.CompId;
-                    league.LeagueName = round.CompName;
-                    league.AreaName = round.AreaName;
-                    foreach (var match in round.Matches)
+                    league.LeagueId = competition.CompId;
+                    league.LeagueName = competition.CompName;
+                    league.AreaName = competition.AreaName;
+                    foreach (var match in competition.Matches)
                     {
                         Match m = new Match();
                         m.League = league;
@@ -1455,7 +1452,7 @@ namespace MyFootballData
             {
                 XElement doc = XElement.Load(matchesXML);
 
-                var rounds = doc.Descendants("competition").Select(l => new
+                var competitions = doc.Descendants("competition").Select(l => new
                 {
                     AreaName = l.Attribute("area_name").Value,
                     CompName = l.Attribute("name").Value,
@@ -1486,14 +1483,14 @@ namespace MyFootballData
                     })
                 });
 
-                foreach (var round in rounds)
+                foreach (var competition in competitions)
                 {
-                    Round r = round.RoundInfo.First();
+                    Round r = competition.RoundInfo.First();
                     League league = new League();
-                    league.LeagueId = round.CompId;
-                    league.LeagueName = round.CompName;
-                    league.AreaName = round.AreaName;
-                    foreach (var match in round.Matches)
+                    league.LeagueId = competition.CompId;
+                    league.LeagueName = competition.CompName;
+                    league.AreaName = competition.AreaName;
+                    foreach (var match in competition.Matches)
                     {
                         Match m = new Match();
                         m.League = league;
@@ -1570,11 +1567,9 @@ namespace MyFootballData
                     }
                 }
 
-                XElement doc = null;
+                XElement doc = XElement.Load(matchesXML);
 
-                doc = XElement.Load(matchesXML);
-
-                var rounds = doc.Descendants("competition").Select(l => new
+                var competitions = doc.Descendants("competition").Select(l => new
                 {
                     AreaName = l.Attribute("area_name").Value,
                     CompName = l.Attribute("name").Value,
@@ -1660,19 +1655,19 @@ namespace MyFootballData
                     })
                 });
 
-                foreach (var round in rounds)
+                foreach (var competition in competitions)
                 {
                     MatchGroup matchGroup = new MatchGroup();
                     // Taken per competition, so every match in the group shares the same Round
                     // instance. A competition without a round element ends the parse.
-                    Round r = round.RoundInfo.First();
+                    Round r = competition.RoundInfo.First();
 
-                    matchGroup.LeagueName = round.CompName;
-                    matchGroup.AreaName = round.AreaName;
-                    matchGroup.LeagueId = round.CompId;
+                    matchGroup.LeagueName = competition.CompName;
+                    matchGroup.AreaName = competition.AreaName;
+                    matchGroup.LeagueId = competition.CompId;
                     matchGroup.Matches = new List<Match>();
 
-                    foreach (var match in round.Matches)
+                    foreach (var match in competition.Matches)
                     {
                         Match m = new Match();
                         // Each match gets a League without the id, although the group itself
