@@ -155,11 +155,10 @@ namespace MyFootballData
 
             try
             {
-                CultureInfo enGB = CultureInfo.CurrentCulture;
                 // The text is read in the device's current culture and converted to local time, so
                 // the same input can parse differently on devices with other regional settings. On
                 // any parse failure an empty string is returned.
-                tr = DateTime.Parse(MatchTime, enGB).ToLocalTime().ToString("HH:mm");
+                tr = DateTime.Parse(MatchTime, CultureInfo.CurrentCulture).ToLocalTime().ToString("HH:mm");
             }
             catch (Exception ex)
             {
@@ -174,10 +173,9 @@ namespace MyFootballData
             string tr = "";
             try
             {
-                CultureInfo enGB = CultureInfo.InvariantCulture;
                 // Date and time are joined with a space and parsed as one value, so an unparseable
                 // date or time gives an empty string rather than an exception.
-                tr = DateTime.Parse(MatchDate + " " + MatchTime, enGB).ToLocalTime().ToString("ddd d MMM");
+                tr = DateTime.Parse(MatchDate + " " + MatchTime, CultureInfo.InvariantCulture).ToLocalTime().ToString("ddd d MMM");
             }
             catch (Exception ex) { }
             return tr;
@@ -187,10 +185,9 @@ namespace MyFootballData
             string tr = "";
             try
             {
-                CultureInfo enGB = CultureInfo.InvariantCulture;
                 // The format gives, eg, "Mon 7-12"; the day and month names follow the current
                 // culture.
-                tr = DateTime.Parse(MatchDate + " " + MatchTime, enGB).ToLocalTime().ToString("ddd d-M");
+                tr = DateTime.Parse(MatchDate + " " + MatchTime, CultureInfo.InvariantCulture).ToLocalTime().ToString("ddd d-M");
             }
             catch (Exception ex) { }
             return tr;

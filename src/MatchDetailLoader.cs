@@ -153,7 +153,7 @@ namespace MyFootballData
 			try 
 			{
 				HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
-				using (WebResponse response = (WebResponse)webRequest.EndGetResponse(result))
+				using (WebResponse response = webRequest.EndGetResponse(result))
 				{
 					if (response != null)
 					{		
@@ -180,7 +180,7 @@ namespace MyFootballData
 			try 
 			{
 				HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
-				using (WebResponse response = (WebResponse)webRequest.EndGetResponse(result))
+				using (WebResponse response = webRequest.EndGetResponse(result))
 				{
 					if (response != null)
 					{			
@@ -206,7 +206,7 @@ namespace MyFootballData
 			try 
 			{
 				HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
-				using (WebResponse response = (WebResponse)webRequest.EndGetResponse(result))
+				using (WebResponse response = webRequest.EndGetResponse(result))
 				{
 					if (response != null)
 					{		
@@ -260,7 +260,7 @@ namespace MyFootballData
 			try 
 			{
 				HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
-				using (WebResponse response = (WebResponse)webRequest.EndGetResponse(result))
+				using (WebResponse response = webRequest.EndGetResponse(result))
 				{
 					if (response != null)
 					{		
@@ -355,7 +355,6 @@ namespace MyFootballData
 
 		public void ParseMatchDetail(string matchXML)
 		{
-			this.MatchId = this.MatchId;
 			MatchesLoader ml = new MatchesLoader();
 			this.MatchDetail = ml.ParseMatchesXML(matchXML);
 			if (this.OnMatchDetailDownloaded != null) { this.OnMatchDetailDownloaded(this, new EventArgs()); }
@@ -363,7 +362,6 @@ namespace MyFootballData
 		
 		public void ParseMatchDetail(System.IO.Stream matchXML)
 		{
-			this.MatchId = this.MatchId;
 			MatchesLoader ml = new MatchesLoader();
 			
 			if(Configuration.useNewApi)

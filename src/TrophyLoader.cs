@@ -78,16 +78,16 @@ namespace MyFootballData
 							 };
 
 
-				foreach (var winner in result)
+				foreach (var season in result)
 				{
-					Trophy team = new Trophy();
-					team.WinnerTeamId = winner.WinnerTeamId;
-					team.WinnerTeamName = winner.WinnerTeamName;
-					team.RunnerUpTeamId = winner.RunnerUpTeamId;
-					team.RunnerUpTeamName = winner.RunnerUpTeamName;
-					team.SeasonName = winner.SeasonName;
-					team.SeasonTitle = winner.SeasonTitle;
-					Trophies.Add(team);
+					Trophy trophy = new Trophy();
+					trophy.WinnerTeamId = season.WinnerTeamId;
+					trophy.WinnerTeamName = season.WinnerTeamName;
+					trophy.RunnerUpTeamId = season.RunnerUpTeamId;
+					trophy.RunnerUpTeamName = season.RunnerUpTeamName;
+					trophy.SeasonName = season.SeasonName;
+					trophy.SeasonTitle = season.SeasonTitle;
+					Trophies.Add(trophy);
 				}
 			}
 			catch (Exception ex)
