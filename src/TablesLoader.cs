@@ -108,9 +108,9 @@ namespace MyFootballData
 
 		public void ParseTablesXMLNew (Stream tablesXML)
 		{
-			var rounds = new System.Collections.Generic.List<Round> ();
+			var rounds = new List<Round> ();
 			var root = XElement.Load (tablesXML);
-			var xmlRounds = root.Descendants("rounds").Select (l => l);
+			var xmlRounds = root.Descendants("rounds");
 			foreach (var xmlRound in xmlRounds) {
 				if (!xmlRound.HasElements)
 					continue;
@@ -122,29 +122,29 @@ namespace MyFootballData
 				var round = new Round ();
 				round.Name = xmlRound.Attribute ("name").Value;
 				round.Id = xmlRound.Attribute ("round_id").Value;
-				round.Groups = new System.Collections.Generic.List<Group>();
-				round.Rankings = new System.Collections.Generic.List<Ranking> ();
+				round.Groups = new List<Group>();
+				round.Rankings = new List<Ranking> ();
 				rounds.Add (round);
 
-				var xmlGroups = xmlRound.Descendants ("group").Select (r => r);
+				var xmlGroups = xmlRound.Descendants ("group");
 
 				// When a round has groups, rankings go into each group and round.Rankings stays
 				// empty; group rankings keep document order and are not sorted by rank.
 				if ( xmlGroups.Count() > 0)
 				{
 					var groupsList = xmlGroups.ToList();
-					foreach (var xmlDayRanking in groupsList)
+					foreach (var xmlGroup in groupsList)
 					{
 						var group = new Group();
-						group.Id = xmlDayRanking.Attribute("group_id").Value;
-						group.Name = xmlDayRanking.Attribute("name").Value;
+						group.Id = xmlGroup.Attribute("group_id").Value;
+						group.Name = xmlGroup.Attribute("name").Value;
 						group.Rankings = new List<Ranking>();
 						round.Groups.Add(group);
-						if (xmlDayRanking.HasElements)
+						if (xmlGroup.HasElements)
 						{
 
 
-							var x = xmlDayRanking.Element ("total").Descendants ("table").Select (g => new Ranking {
+							var rankings = xmlGroup.Element ("total").Descendants ("table").Select (g => new Ranking {
 								ClubName = g.Attribute ("current_team_name").Value,
 								TeamId = g.Attribute ("team_id").Value,
 								MatchesTotal = g.Attribute ("matches_total").Value,
@@ -157,12 +157,12 @@ namespace MyFootballData
 								ZoneStart = g.Attribute("zone") != null?g.Attribute ("zone").Value:"",
 								Rank = g.Attribute ("position").Value
 							});
-							group.Rankings = x.ToList ();
+							group.Rankings = rankings.ToList ();
 						}
 					}
 
 				} else if (xmlRound.HasElements) {
-					var x = xmlRound.Element ("total").Descendants ("table").Select (g => new Ranking {
+					var rankings = xmlRound.Element ("total").Descendants ("table").Select (g => new Ranking {
 						ClubName = g.Attribute ("current_team_name").Value,
 						TeamId = g.Attribute ("team_id").Value,
 						MatchesTotal = g.Attribute ("matches_total").Value,
@@ -177,7 +177,7 @@ namespace MyFootballData
 					});
 					// Rank must be numeric text: Convert.ToInt32 throws FormatException on other
 					// text (null gives 0).
-					round.Rankings = x.OrderBy (r => Convert.ToInt32 (r.Rank)).ToList ();
+					round.Rankings = rankings.OrderBy (r => Convert.ToInt32 (r.Rank)).ToList ();
 				}
 
 
@@ -203,29 +203,29 @@ namespace MyFootballData
 
 		public void ParseTablesXML(Stream tablesXML)
 		{
-			var rounds = new System.Collections.Generic.List<Round>();
+			var rounds = new List<Round>();
 				var root = XElement.Load(tablesXML);
-			var xmlRounds = root.Descendants("round").Select(l => l);
+			var xmlRounds = root.Descendants("round");
 			foreach (var xmlRound in xmlRounds) {
 					var round = new Round();
 				round.Name = xmlRound.Attribute ("name").Value;
 				round.Id = xmlRound.Attribute ("round_id").Value;
-				round.Groups = new System.Collections.Generic.List<Group>();
-				round.Rankings = new System.Collections.Generic.List<Ranking> ();
+				round.Groups = new List<Group>();
+				round.Rankings = new List<Ranking> ();
 				rounds.Add (round);
 
-				var xmlGroups = xmlRound.Descendants ("group").Select (r => r);
+				var xmlGroups = xmlRound.Descendants ("group");
 
 				if (xmlGroups.Count() > 0)
 				{
-					foreach (var xmlDayRanking in xmlGroups)
+					foreach (var xmlGroup in xmlGroups)
 					{
 						var group = new Group();
-						group.Id = xmlDayRanking.Attribute("group_id").Value;
-						group.Name = xmlDayRanking.Attribute("title").Value;
+						group.Id = xmlGroup.Attribute("group_id").Value;
+						group.Name = xmlGroup.Attribute("title").Value;
 						group.Rankings = new List<Ranking>();
 						round.Groups.Add(group);
-						var x = xmlDayRanking.Descendants ("ranking").Select (g => new Ranking {
+						var rankings = xmlGroup.Descendants ("ranking").Select (g => new Ranking {
 							ClubName = g.Attribute ("club_name").Value,
 							TeamId = g.Attribute ("team_id").Value,
 							MatchesTotal = g.Attribute ("matches_total").Value,
@@ -239,11 +239,11 @@ namespace MyFootballData
 							ZoneEnd = g.Attribute("zone_end") != null?g.Attribute ("zone_end").Value:"",
 							Rank = g.Attribute ("rank").Value
 						});
-						group.Rankings = x.ToList ();
+						group.Rankings = rankings.ToList ();
 					}
 
 				} else {
-					var x = xmlRound.Descendants ("ranking").Select (g => new Ranking {
+					var rankings = xmlRound.Descendants ("ranking").Select (g => new Ranking {
 						ClubName = g.Attribute ("club_name").Value,
 						TeamId = g.Attribute ("team_id").Value,
 						MatchesTotal = g.Attribute ("matches_total").Value,
@@ -257,7 +257,7 @@ namespace MyFootballData
 						ZoneEnd = g.Attribute("zone_end") != null?g.Attribute ("zone_end").Value:"",
 						Rank = g.Attribute ("rank").Value
 					});
-					round.Rankings = x.OrderBy (r => Convert.ToInt32 (r.Rank)).ToList ();
+					round.Rankings = rankings.OrderBy (r => Convert.ToInt32 (r.Rank)).ToList ();
 				}
 
 					
