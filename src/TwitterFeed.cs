@@ -578,11 +578,11 @@ namespace MyFootballData
                     TextReader tr = new StringReader(json);
 
                     // The timeline response is a JSON array with one object per post.
-                    var stuff = System.Json.JsonValue.Load(tr);
+                    var timeline = System.Json.JsonValue.Load(tr);
 
 
                     var tweets = new List<TwitterStatusItem>();
-                    foreach (System.Json.JsonValue tweet in stuff)
+                    foreach (System.Json.JsonValue tweet in timeline)
                     {
                         TwitterStatusItem tw = new TwitterStatusItem();
                         tw.Text = (string)tweet["text"];
@@ -665,14 +665,14 @@ namespace MyFootballData
 		/// </summary>
 		public void ParseStatusFeed(string data) {
 
-			IEnumerable<TwitterStatusItem> news=null; 
+			IEnumerable<TwitterStatusItem> statuses=null; 
             try
             {
 
                 XDocument xdoc = XDocument.Parse(data);
 
                  // The query is deferred, so elements are only read when ToList runs below.
-                 news = from c in xdoc.Descendants("status") select new TwitterStatusItem()
+                 statuses = from c in xdoc.Descendants("status") select new TwitterStatusItem()
                 {
                     Text = c.Element("text").Value,
                     CreatedAt = c.Element("created_at").Value,
@@ -683,11 +683,11 @@ namespace MyFootballData
                 };
 
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
 				// On a parse error, listeners are notified and TwitterItems keeps its previous
 				// value.
-				Console.WriteLine ( xx.Message );
+				Console.WriteLine ( ex.Message );
 			
 				if (OnTwitterDownloaded != null)
 					OnTwitterDownloaded(this, new EventArgs());
@@ -696,7 +696,7 @@ namespace MyFootballData
 
 			// Copies the results into a list so the XML is read once here, not each time
 			// TwitterItems is enumerated.
-			TwitterItems = news.ToList();
+			TwitterItems = statuses.ToList();
 			
 			if (OnTwitterDownloaded != null)
 				OnTwitterDownloaded(this, new EventArgs());

@@ -150,8 +150,7 @@ namespace MyFootballData
             else
             {
                 StringReader reader = new StringReader(userleagues);
-                object o = ser.Deserialize(reader);
-                UserLeagues = (List<League>)o;
+                UserLeagues = (List<League>)ser.Deserialize(reader);
 
                 ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(ApplicationContext);
                 bool datafixed = prefs.GetBoolean("datafixed_leagues", false);
@@ -204,8 +203,7 @@ namespace MyFootballData
             else
             {
                 StringReader reader = new StringReader(userteams);
-                object o = ser.Deserialize(reader);
-                UserTeams = (List<Team>)o;
+                UserTeams = (List<Team>)ser.Deserialize(reader);
 
                 ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(ApplicationContext);
                 bool datafixed = prefs.GetBoolean("datafixed_teams", false);
@@ -241,8 +239,7 @@ namespace MyFootballData
             {
 
                 StringReader reader = new StringReader(favteam);
-                object o = ser.Deserialize(reader);
-                FavouriteTeam = (Team)o;
+                FavouriteTeam = (Team)ser.Deserialize(reader);
             }
         }
 
@@ -284,8 +281,7 @@ namespace MyFootballData
             else
             {
                 StringReader reader = new StringReader(cachesettings);
-                object o = ser.Deserialize(reader);
-                CacheSettings = (List<CacheSetting>)o;
+                CacheSettings = (List<CacheSetting>)ser.Deserialize(reader);
             }            
         }
 
@@ -321,8 +317,7 @@ namespace MyFootballData
             else
             {
                 StringReader reader = new StringReader(al);
-                object o = ser.Deserialize(reader);
-                AllLeagues = (List<League>)o;
+                AllLeagues = (List<League>)ser.Deserialize(reader);
             }
         }
 
@@ -481,11 +476,9 @@ namespace MyFootballData
 
         public static string GetSHA1Hash(string val)
         {
-            Encoder enc = Encoding.Unicode.GetEncoder();
-
             byte[] unicodeText = System.Text.Encoding.UTF8.GetBytes(val);
-            SHA1 sha256 = new SHA1Managed();
-            byte[] result = sha256.ComputeHash(unicodeText);
+            SHA1 sha1 = new SHA1Managed();
+            byte[] result = sha1.ComputeHash(unicodeText);
 
             return BitConverter.ToString(result).Replace("-", "");
         }
