@@ -99,7 +99,6 @@ namespace MyFootballData
 			try
 			{
 				XElement xelement = XElement.Load(leagueXML);
-				string xml = xelement.ToString();
 			
 				var leagues = from l in xelement.Descendants("competition")
 					select new League{LeagueName = l.Attribute("name").Value, LeagueId = l.Attribute("competition_id").Value, SoccerType = l.Attribute("soccertype").Value, AreaName = l.Attribute("area_name").Value};

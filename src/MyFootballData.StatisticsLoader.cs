@@ -38,8 +38,7 @@ namespace MyFootballData
         /// </summary>
         public void GetStatisticsNew(string SeasonId)
         {
-            HttpWebRequest request = null;
-            request = Configuration.GetWebRequest(Configuration.methodGetTopscorers, "id=" + SeasonId + "&type=season");
+            HttpWebRequest request = Configuration.GetWebRequest(Configuration.methodGetTopscorers, "id=" + SeasonId + "&type=season");
             request.BeginGetResponse(new AsyncCallback(LoadStatisticsData), request);
         }
 		
@@ -75,7 +74,6 @@ namespace MyFootballData
 		public void GetRounds(string SeasonId) {
             // For season 7 the query reads "season_id=7".
             var webClient = Configuration.GetWebClient(Configuration.methodGetRounds , "season_id=" + SeasonId);
-            String response = String.Empty;
             // Handler for the completion of the download. On error it only raises the event, so
             // Rounds keeps its earlier value.
             webClient.DownloadStringCompleted += delegate(Object sender, DownloadStringCompletedEventArgs e)
@@ -90,8 +88,7 @@ namespace MyFootballData
                     return;
                 }
 
-                response = e.Result;
-                ParseRoundsXML(response);
+                ParseRoundsXML(e.Result);
 
                 return;
             };

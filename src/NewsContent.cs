@@ -55,8 +55,6 @@ namespace MyFootballData
             client.Headers.Add("h", Configuration.GetPasswordHash("get_news"));
             client.Headers.Add("method", "get_news");
 
-            string result = string.Empty;
-
             client.DownloadStringCompleted += delegate(object sender, DownloadStringCompletedEventArgs e)
             {
                 // On a download error the event still fires, but NewsItems is left as it was
@@ -70,8 +68,7 @@ namespace MyFootballData
 
                     return;
                 }
-                result = e.Result;
-                ParseNewsXML(result);
+                ParseNewsXML(e.Result);
 
                 return;
             };

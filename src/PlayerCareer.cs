@@ -295,8 +295,7 @@ namespace MyFootballData
                              };
 
                 // Only the first people element is used; null if there are none.
-                Player item = player.FirstOrDefault();
-                this.PlayerCareer.Player = item;
+                this.PlayerCareer.Player = player.FirstOrDefault();
 
                 var memberships = from m in doc.Descendants("membership")
                                   select new Membership()
@@ -358,8 +357,7 @@ namespace MyFootballData
                              };
 
                 // First person element only; later ones are ignored.
-                Player item = player.FirstOrDefault();
-                this.PlayerCareer.Player = item;
+                this.PlayerCareer.Player = player.FirstOrDefault();
 
                 var memberships = from m in doc.Descendants("membership")
                                   select new Membership()

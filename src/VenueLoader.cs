@@ -29,7 +29,6 @@ namespace MyFootballData
 			{
 				w = Configuration.GetWebClient(Configuration.methodGetVenues, "id=" + teamId + "&type=team&detailed=yes");
 			}
-			string venueXML = String.Empty;
 			// The handler fires OnVenueLoaded with Venue left unchanged when the request fails, so
 			// listeners must not assume Venue was refreshed.
 			w.DownloadStringCompleted += (sender, e) =>
@@ -40,16 +39,15 @@ namespace MyFootballData
 						OnVenueLoaded(this, new EventArgs());
 					return;
 				}
-				venueXML = e.Result;
 				// The parser is picked by the same flag that picked the endpoint, because the two
 				// replies use different attribute names.
 				if (Configuration.useNewApi)
 				{
-					ParseVenueXMLNew(venueXML);
+					ParseVenueXMLNew(e.Result);
 				}
 				else
 				{
-					ParseVenueXML(venueXML);
+					ParseVenueXML(e.Result);
 				}
 			};
 
@@ -63,8 +61,8 @@ namespace MyFootballData
 		{
 			try
 			{
-				XElement xmlA = XElement.Parse(venueXML);
-				var result = from l in xmlA.Descendants("venue")
+				XElement root = XElement.Parse(venueXML);
+				var result = from l in root.Descendants("venue")
 							 select new Venue
 							 {
 								 // Attribute names, spelling included, must match the reply
@@ -105,8 +103,8 @@ namespace MyFootballData
 			
 			try
 			{
-				XElement xmlA = XElement.Parse(venueXML);
-				var result = from l in xmlA.Descendants("venue")
+				XElement root = XElement.Parse(venueXML);
+				var result = from l in root.Descendants("venue")
 							 select new Venue
 							 {
 								 Id = l.Attribute("venue_id").Value,
