@@ -41,7 +41,7 @@ namespace MyFootballData
 			
 		}
 
-		public static string GetDSGLeagueId(string teamid)
+		public static string GetDSGLeagueId(string leagueid)
 		{
 			if (Leagues == null)
 			{
@@ -49,15 +49,15 @@ namespace MyFootballData
 			}
 			// Unknown ids pass through unchanged, so both providers can share ids not listed in
 			// the map.
-			if (!Leagues.ContainsKey(teamid))
+			if (!Leagues.ContainsKey(leagueid))
 			{
-				return teamid;
+				return leagueid;
 			}
-			return Leagues[teamid];
+			return Leagues[leagueid];
 		}
 
 
-		public static string GetGSMLeagueId(string teamid)
+		public static string GetGSMLeagueId(string leagueid)
 		{
 			if (Leagues == null)
 			{
@@ -67,15 +67,15 @@ namespace MyFootballData
 			{
 				// Reverse lookup scans all entries and returns the first key whose value matches;
 				// with none, Key is null and the input id is returned.
-				var comp = Leagues.FirstOrDefault(x => x.Value == teamid).Key;
+				var comp = Leagues.FirstOrDefault(x => x.Value == leagueid).Key;
 				if (comp != null)
 					return comp;
 			}
 			catch (Exception ex)
 			{
-				return teamid;
+				return leagueid;
 			}
-			return teamid;
+			return leagueid;
 		}
 	}
 }

@@ -64,9 +64,9 @@ namespace MyFootballData
 			{
 				// Reverse lookup is linear; when several keys share a value, the first in
 				// dictionary order wins.
-				var comp = Teams.FirstOrDefault(x => x.Value == teamid).Key;
-				if (comp != null) 
-					return comp;
+				var team = Teams.FirstOrDefault(x => x.Value == teamid).Key;
+				if (team != null) 
+					return team;
 			}
 			catch (Exception ex)
 			{
